@@ -1,0 +1,524 @@
+namespace WebView2Extension
+{
+    using Microsoft.Toolkit.Uwp.Notifications;
+    using Microsoft.Web.WebView2.Core;
+    using Microsoft.Web.WebView2.Wpf;
+    using System;
+    using System.Collections.Generic;
+    using System.Diagnostics;
+    using System.IO;
+    using System.Net.NetworkInformation;
+    using System.Security.Cryptography;
+    using System.Text;
+    using System.Threading.Tasks;
+    using System.Windows;
+    using System.Windows.Forms;
+    using System.Windows.Media;
+    using windowsAppProcedure.util;
+    using windowsAppProcedureCore;
+    using windowsAppProcedureCore.EX;
+    using windowsAppProcedureCore.entity;
+    using windowsAppProcedureCore.util;
+
+    public static class WebView2Extensions
+    {
+        public static string Error_Msg = LocalizationUtility.GetString("LoadContentFailedWithCode");
+
+        public static string Error_Resource_Msg = LocalizationUtility.GetString("ReinstallProgramWithCode");
+
+        public static Dictionary<string, string> fileHashes = new Dictionary<string, string>
+        {
+            { "index.html", "f48a2844d99ed0ad2917af488a193091" },
+            { "verify.data", "06996ad47fa5351bbdaf4408649e441b" },
+            { "app.css", "41521c397d7c3ecd0c6da7294d8f7990" },
+            { "vendor.js", "08ca6c42762d50224a44b233784c79a8" },
+            { "element-icons.ttf", "732389ded34cb9c52dd88271f1345af9" },
+            { "element-icons.woff", "535877f50039c0cb49a6196a5b7517cd" },
+            { "fontello.eot", "e73a0647198cfe970de0f003be95cc51" },
+            { "fontello.ttf", "068ca2b316db98037bebdd1e4f1b9459" },
+            { "fontello.svg", "9354499c2824248511adf85fdf8e4c37" },
+            { "manifest.js", "92bd513ecd186a52ffec7f3c7869ffd1" },
+            { "dark.css", "b16f36373705f62b1f4d3df6d155c24e" },
+            { "light.css", "ddb5e7cf115800a0ba48064957a798d5" },
+            { "highlight.pack.js", "2bc0d103d4e4c8a6b249f8741bae68c4" },
+            { "solidity.min.js", "0d099037788dc36e919907c30fefd61e" },
+            { "yul.min.js", "e0bf5fbdb1eca4d563f37209efe4598d" },
+            { "github.css", "c049ce44f5836dc0288cf8555ad1671c" },
+            { "native.css", "6b1060cd33bd53e5c5d6019e33c4c3e3" },
+            { "zh_CN.js", "3d9488a2df253bc8939b289ee53a0f95" },
+            { "ant.js", "1d2962805d2abd3ca50e93e5383bb21c" },
+            { "lute.min.js", "bdc02953fadb4d856baed7b99d078db4" }
+        };
+
+        public static long lastResourceCheckTime = 0L;
+
+        public static void reloadUrl(this WebView2 webview, string url, Action<bool, string> callback)
+        {
+            if (webview != null && webview.CoreWebView2 != null)
+            {
+                if (url.StartsWith("http"))
+                {
+                    webview.Source = new Uri(url);
+                    return;
+                }
+                string[] array = url.Split(new char[1] { '#' }, StringSplitOptions.None);
+                if (System.IO.File.Exists(array[0]))
+                {
+                    webview.Source = new Uri("file:///" + url);
+                    return;
+                }
+                callback(arg1: false, arg2: Error_Msg.Replace("{code}", "0x0001"));
+            }
+        }
+
+        private static int GetFileCount(string path)
+        {
+            return new DirectoryInfo(path).GetFiles("*", SearchOption.AllDirectories).Length;
+        }
+
+        public static void fitlerUrl(this WebView2 webview, Action<bool, string> callback)
+        {
+            string[] whiteList = new string[10] { "dark.css", "light.css", "github.css", "native.css", "highlight.pack.js", "solidity.min.js", "yul.min.js", "zh_CN.js", "ant.js", "lute.min.js" };
+            webview.CoreWebView2.AddWebResourceRequestedFilter("*", CoreWebView2WebResourceContext.All, CoreWebView2WebResourceRequestSourceKinds.Document);
+            webview.CoreWebView2.WebResourceRequested += delegate (object sender, CoreWebView2WebResourceRequestedEventArgs e)
+            {
+                string text = e.Request.Uri;
+                if (text.Contains("%"))
+                {
+                    text = Uri.UnescapeDataString(text);
+                }
+                LogUtil.i("请求地址" + text);
+                NetWidgetResource value;
+                if (text.StartsWith("https://virtual_service/icon/"))
+                {
+                    long unixTimeMilliseconds = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+                    LogUtil.i("返回本地图片");
+                    string text2 = Base64Encoding.Decode(text.Replace("https://virtual_service/icon/", ""));
+                    LogUtil.i("文件解码地址" + text2);
+                    if (System.IO.File.Exists(text2))
+                    {
+                        if (text2.EndsWith(".png") || text2.EndsWith(".jpeg") || text2.EndsWith(".jpg") || text2.EndsWith(".gif"))
+                        {
+                            MemoryStream content = new MemoryStream(System.IO.File.ReadAllBytes(text2));
+                            e.Response = webview.CoreWebView2.Environment.CreateWebResourceResponse(content, 200, "OK", "Content-Type: image/*");
+                            LogUtil.i("图片耗时：" + (DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() - unixTimeMilliseconds));
+                            return;
+                        }
+                        else
+                        {
+                            ImageSource fileIcon = FileUtil.GetFileIcon(text2);
+                            if (fileIcon == null)
+                            {
+                                LogUtil.i("文件图片获取失败" + text2);
+                                e.Response = webview.CoreWebView2.Environment.CreateWebResourceResponse(null, 403, "Forbidden", "Content-Type:image/png");
+                                return;
+                            }
+                            byte[] buffer = FileUtil.ConvertImageToBytes(fileIcon);
+                            MemoryStream content2 = new MemoryStream(buffer);
+                            CoreWebView2WebResourceResponse coreWebView2WebResourceResponse = webview.CoreWebView2.Environment.CreateWebResourceResponse(content2, 200, "OK", "Content-Type:image/png");
+                            e.Response = coreWebView2WebResourceResponse;
+                            LogUtil.i("耗时：" + (DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() - unixTimeMilliseconds));
+                            return;
+                        }
+                    }
+                    else
+                    {
+                        LogUtil.i("文件不存在" + text2);
+                        e.Response = webview.CoreWebView2.Environment.CreateWebResourceResponse(null, 403, "Forbidden", "Content-Type:image/png");
+                    }
+                }
+                App.netWidgetResourcesMap.TryGetValue(text, out value);
+                if (value != null)
+                {
+                    LogUtil.i("命中资源" + text + ",注册类型是" + value.analysisType);
+                    if (value.analysisType == 0)
+                    {
+                        string s = value.content;
+                        MemoryStream content3 = new MemoryStream(Encoding.UTF8.GetBytes(s));
+                        e.Response = webview.CoreWebView2.Environment.CreateWebResourceResponse(content3, 200, "OK", "Content-Type: " + value.contentType);
+                        LogUtil.i("网络组件本地资源映射成功" + text);
+                    }
+                    else
+                    {
+                        if (value.analysisType != 1)
+                        {
+                            return;
+                        }
+                        string text3 = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "draravio_win_app_cache");
+                        string path = value.tag + "." + value.type;
+                        string text4 = Path.Combine(text3, "virtualDir", "net_widget", "resource", path);
+                        if (System.IO.File.Exists(text4))
+                        {
+                            if (FileIntegrityChecker.CalculateMD5(text4) == value.md5)
+                            {
+                                if (value.type == "js" || value.type == "css")
+                                {
+                                    string s2 = System.IO.File.ReadAllText(text4);
+                                    MemoryStream content4 = new MemoryStream(Encoding.UTF8.GetBytes(s2));
+                                    CoreWebView2WebResourceResponse coreWebView2WebResourceResponse2 = webview.CoreWebView2.Environment.CreateWebResourceResponse(content4, 200, "OK", "Content-Type: " + value.contentType);
+                                    e.Response = coreWebView2WebResourceResponse2;
+                                    LogUtil.i(text + "网络组件本地资源映射成功" + text4);
+                                }
+                                else
+                                {
+                                    MemoryStream content5 = new MemoryStream(System.IO.File.ReadAllBytes(text4));
+                                    CoreWebView2WebResourceResponse coreWebView2WebResourceResponse3 = webview.CoreWebView2.Environment.CreateWebResourceResponse(content5, 200, "OK", "Content-Type: " + value.contentType);
+                                    e.Response = coreWebView2WebResourceResponse3;
+                                    LogUtil.i(text + "网络组件本地资源映射成功,文件流形式" + text4);
+                                }
+                            }
+                            else
+                            {
+                                string arg = value.md5.Substring(0, 8);
+                                App.SendMessageToJavaScript("notice", MainWindow.generalNotice("notice_net_widget_attach_error", new
+                                {
+                                    tag = value.tag,
+                                    md5 = arg,
+                                    code = "0x001"
+                                }));
+                                LogUtil.i("网络组件本地资源映射失败" + text4);
+                            }
+                        }
+                        else
+                        {
+                            string arg2 = value.md5.Substring(0, 8);
+                            App.SendMessageToJavaScript("notice", MainWindow.generalNotice("notice_net_widget_attach_error", new
+                            {
+                                tag = value.tag,
+                                md5 = arg2,
+                                code = "0x002"
+                            }));
+                            LogUtil.i("网络组件本地资源映射失败，文件不存在" + text4);
+                        }
+                    }
+                }
+                else
+                {
+                    if (text.StartsWith("file://"))
+                    {
+                        string text5 = "file:///" + App.ASSETS_PATH.Replace("\\", "/");
+                        LogUtil.i("基础地址" + text5);
+                        if (!text.StartsWith(text5))
+                        {
+                            e.Response = webview.CoreWebView2.Environment.CreateWebResourceResponse(null, 403, "Forbidden", "Content-Type: text/plain");
+                            if (App.isDebug)
+                            {
+                                LogUtil.i(text);
+                                System.Windows.MessageBox.Show("请求出错！！");
+                            }
+                        }
+                        else
+                        {
+                            string text6 = text.Replace("file:///", "");
+                            if (System.IO.File.Exists(text6))
+                            {
+                                string text7 = FileIntegrityChecker.CalculateMD5(text6);
+                                if (!fileHashes.ContainsValue(text7))
+                                {
+                                    e.Response = webview.CoreWebView2.Environment.CreateWebResourceResponse(null, 403, "Forbidden", "Content-Type: text/plain");
+                                    if (App.isDebug)
+                                    {
+                                        System.Windows.MessageBox.Show("文件异常");
+                                    }
+                                    if (text6.EndsWith("assets/index.html"))
+                                    {
+                                        callback(arg1: false, arg2: Error_Msg.Replace("{code}", "0x0006"));
+                                    }
+                                    LogUtil.i(text6 + "的md5不符合要求" + text7);
+                                }
+                            }
+                            else
+                            {
+                                LogUtil.i("文件不存在" + text6);
+                            }
+                        }
+                    }
+                    if (text.Contains("/static/md_res/"))
+                    {
+                        bool flag = false;
+                        foreach (string text8 in whiteList)
+                        {
+                            if (e.Request.Uri.EndsWith(text8))
+                            {
+                                flag = true;
+                            }
+                        }
+                        if (!flag)
+                        {
+                            LogUtil.i("禁止的" + text);
+                            e.Response = webview.CoreWebView2.Environment.CreateWebResourceResponse(null, 403, "Forbidden", "Content-Type: text/plain");
+                        }
+                    }
+                }
+            };
+        }
+
+        public static void hideDefaultDownload(this WebView2 webview)
+        {
+            webview.CoreWebView2.IsDefaultDownloadDialogOpenChanged += delegate
+            {
+                if (webview.CoreWebView2.IsDefaultDownloadDialogOpen)
+                {
+                    webview.CoreWebView2.CloseDefaultDownloadDialog();
+                }
+            };
+        }
+
+        public static void addCustomDownloadFunction(this WebView2 webview)
+        {
+            webview.CoreWebView2.DownloadStarting += delegate (object sender, CoreWebView2DownloadStartingEventArgs e)
+            {
+                CoreWebView2Deferral deferral = e.GetDeferral();
+                System.Threading.SynchronizationContext.Current.Post(delegate
+                {
+                    using (deferral)
+                    {
+                        Trace.WriteLine("download starting");
+                        SaveFileDialog obj = new SaveFileDialog
+                        {
+                            Filter = "*.*|*.*",
+                            FileName = e.ResultFilePath
+                        };
+                        LogUtil.i("保存路径" + e.ResultFilePath);
+                        if (obj.ShowDialog() != DialogResult.OK)
+                        {
+                            LogUtil.i("下载进度" + e.DownloadOperation?.ToString());
+                            e.Cancel = true;
+                        }
+                        else
+                        {
+                            e.ResultFilePath = obj.FileName;
+                            LogUtil.i("文件下载完成：" + e.ResultFilePath);
+                            Process.Start("explorer.exe", "/select,\"" + e.ResultFilePath + "\"");
+                        }
+                    }
+                }, null);
+            };
+        }
+
+        public static async Task initDefaultConfig(this WebView2 webview, bool isMain, string url, WebApiObject ob, Action<bool, string> callback)
+        {
+            LogUtil.i("加载地址" + url);
+            if (webview.CoreWebView2 == null && webview.Source == null)
+            {
+                string str = "--enable-features=\"msWebView2EnableDraggableRegions\"";
+                string str2 = "--disable-web-security";
+                str = str + " " + str2;
+                CoreWebView2EnvironmentOptions options = new CoreWebView2EnvironmentOptions(null, null, null, isCustomCrashReportingEnabled: false, null)
+                {
+                    AdditionalBrowserArguments = str
+                };
+                string appDataDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "draravio_win_app_cache");
+                CoreWebView2Environment environment = await CoreWebView2Environment.CreateAsync(null, appDataDir, options);
+                webview.DefaultBackgroundColor = System.Drawing.Color.Transparent;
+                if (webview.CoreWebView2 == null && webview.Source == null)
+                {
+                    await webview.EnsureCoreWebView2Async(environment);
+                    string text = Path.Combine(appDataDir, "virtualDir");
+                    string text2 = Path.Combine(appDataDir, "virtualDir");
+                    if (!Directory.Exists(text2))
+                    {
+                        Directory.CreateDirectory(text2);
+                    }
+                    hideDefaultDownload(webview);
+                    addCustomDownloadFunction(webview);
+                    fitlerUrl(webview, delegate (bool success, string msg)
+                    {
+                        callback?.Invoke(success, msg);
+                    });
+                    webview.CoreWebView2.SetVirtualHostNameToFolderMapping("virtual", text ?? "", CoreWebView2HostResourceAccessKind.Allow);
+                    if (App.is_127_0_0_1)
+                    {
+                        string text3 = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "assets");
+                        webview.CoreWebView2.SetVirtualHostNameToFolderMapping("127.0.0.1", text3 ?? "", CoreWebView2HostResourceAccessKind.Allow);
+                    }
+                    callback?.Invoke(arg1: true, arg2: "");
+                    while (webview.CoreWebView2 == null)
+                    {
+                        LogUtil.i("开始等待");
+                        await Task.Delay(100);
+                    }
+                    await webview.CoreWebView2.AddScriptToExecuteOnDocumentCreatedAsync("var myApi= window.chrome.webview.hostObjects.myApi;");
+                    webview.CoreWebView2.AddHostObjectToScript("myApi", ob);
+                    webview.CoreWebView2.FrameCreated += delegate (object sender, CoreWebView2FrameCreatedEventArgs args)
+                    {
+                        string name = args.Frame.Name;
+                        LogUtil.i("iframe加载" + name);
+                        args.Frame.NavigationStarting += delegate (object p, CoreWebView2NavigationStartingEventArgs e)
+                        {
+                            string src = e.Uri;
+                            LogUtil.i("当前iframe加载的地址" + src);
+                            App.iframeIpWidgetEntityMap.TryGetValue(src, out var value);
+                            if (!src.Equals("about:srcdoc") && !src.Equals("about:blank") && value == null)
+                            {
+                                e.Cancel = true;
+                                new ToastContentBuilder().AddText(LocalizationUtility.GetString("Prompt")).AddText(LocalizationUtility.GetString("ContentLoadFailed")).Show();
+                            }
+                        };
+                        LogUtil.i("创建iframe-->" + name);
+                        if (name != null && name.Length > 2)
+                        {
+                            App.netWidgetEntityMap.TryGetValue(name, out var value2);
+                            if (value2 != null)
+                            {
+                                LogUtil.i(name + "注册接口");
+                                string[] allowedOrigins = new string[1] { "*" };
+                                args.Frame.AddHostObjectToScript("myApi", ob, allowedOrigins);
+                            }
+                            else
+                            {
+                                LogUtil.i(name + "未找到组件，无法注册");
+                            }
+                        }
+                        else
+                        {
+                            LogUtil.i("无名称 未找到组件，无法注册");
+                        }
+                    };
+                    CoreWebView2Settings settings = webview.CoreWebView2.Settings;
+                    if (!App.isDebug)
+                    {
+                        settings.AreBrowserAcceleratorKeysEnabled = false;
+                        settings.AreDevToolsEnabled = false;
+                        settings.AreDefaultScriptDialogsEnabled = false;
+                    }
+                    settings.IsZoomControlEnabled = false;
+                    settings.IsPasswordAutosaveEnabled = false;
+                    settings.AreDefaultContextMenusEnabled = false;
+                    settings.IsStatusBarEnabled = false;
+                    webview.CoreWebView2.NewWindowRequested += delegate (object sender, CoreWebView2NewWindowRequestedEventArgs args)
+                    {
+                        args.Handled = true;
+                    };
+                    webview.CoreWebView2.Settings.AreDefaultContextMenusEnabled = false;
+                    CustomErrorHandler(webview, callback);
+                    CheckHtmlFile(webview, App.isCheckJsFile, App.isCheckRepetitionFile, App.isLocalWeb, App.isLocalHostWeb || App.isLocalHostWebDebug, App.is_127_0_0_1, delegate (bool success, string msg)
+                    {
+                        callback?.Invoke(success, msg);
+                    });
+                    if (url.StartsWith("http"))
+                    {
+                        webview.Source = new Uri(url);
+                    }
+                    else
+                    {
+                        string[] array = url.Split(new char[1] { '#' }, StringSplitOptions.None);
+                        if (System.IO.File.Exists(array[0]))
+                        {
+                            webview.Source = new Uri("file:///" + url);
+                        }
+                        else
+                            callback?.Invoke(arg1: false, arg2: Error_Msg.Replace("{code}", "0x0002"));
+                    }
+                    webview.NavigationStarting += delegate (object sender, CoreWebView2NavigationStartingEventArgs e)
+                    {
+                        LogUtil.i("当前加载的地址" + e.Uri);
+                    };
+                }
+            }
+            else
+            {
+                LogUtil.i("CoreWebView2 或 Source 未初始化");
+            }
+        }
+
+        public static void CheckHtmlFile(this WebView2 webview, bool isCheckJsFile, bool isCheckRepetitionFile, bool isLocalWeb, bool isLocalHostWeb, bool is_127_0_0_1, Action<bool, string> callback)
+        {
+            webview.NavigationCompleted += async delegate
+            {
+                if (isCheckJsFile && !App.isLocalHostWeb && !App.isLocalHostWebDebug)
+                {
+                    long num = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+                    if (num - lastResourceCheckTime > 100)
+                    {
+                        lastResourceCheckTime = num;
+                        string text = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "assets");
+                        LogUtil.i("大于100毫秒不检查 检查目录" + text);
+                        if (FileDuplicateChecker.FindDuplicateFile(text) != null && isCheckRepetitionFile)
+                        {
+                            callback?.Invoke(arg1: false, arg2: Error_Msg.Replace("{code}", "0x0003"));
+                            return;
+                        }
+                        bool num2 = FileIntegrityChecker.VerifyFileIntegrity(text, fileHashes);
+                        LogUtil.i("检查目录 耗时" + (DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() - num));
+                        if (!num2)
+                        {
+                            LogUtil.i("有资源文件 md5 校验失败");
+                            callback?.Invoke(arg1: false, arg2: Error_Resource_Msg.Replace("{code}", "0x0004"));
+                            return;
+                        }
+                    }
+                    else
+                    {
+                        LogUtil.i("小于100毫秒不检查");
+                    }
+                    if ((!isLocalWeb || isLocalHostWeb) && !is_127_0_0_1)
+                    {
+                        return;
+                    }
+                    if (GlobalUtil.jsCode == null)
+                    {
+                        string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "assets\\verify.data");
+                        if (System.IO.File.Exists(path))
+                        {
+                            string data = System.IO.File.ReadAllText(path);
+                            LogUtil.i("调用注入");
+                            GlobalUtil.jsCode = AesEncryptionHelper.Decrypt(data);
+                            await webview.CoreWebView2.ExecuteScriptAsync(GlobalUtil.jsCode);
+                        }
+                        else
+                        {
+                            callback?.Invoke(arg1: false, arg2: Error_Msg.Replace("{code}", "0x0005"));
+                        }
+                    }
+                    else
+                    {
+                        await webview.CoreWebView2.ExecuteScriptAsync(GlobalUtil.jsCode);
+                    }
+                }
+            };
+        }
+
+        public static void CustomErrorHandler(this WebView2 webView, Action<bool, string> callback)
+        {
+            if (webView != null && webView.CoreWebView2 != null)
+            {
+                webView.NavigationCompleted += delegate (object sender, CoreWebView2NavigationCompletedEventArgs e)
+                {
+                    if (!e.IsSuccess)
+                    {
+                        CoreWebView2WebErrorStatus status = e.WebErrorStatus;
+                        if (status == CoreWebView2WebErrorStatus.Timeout)
+                        {
+                            callback?.Invoke(arg1: false, arg2: LocalizationUtility.GetString("ConnectionTimeout"));
+                        }
+                        else if (status == CoreWebView2WebErrorStatus.CertificateCommonNameIsIncorrect
+                            || status == CoreWebView2WebErrorStatus.CertificateExpired
+                            || status == CoreWebView2WebErrorStatus.CertificateRevoked
+                            || status == CoreWebView2WebErrorStatus.CertificateIsInvalid)
+                        {
+                            callback?.Invoke(arg1: false, arg2: LocalizationUtility.GetString("CertificateError"));
+                        }
+                        else if (status == CoreWebView2WebErrorStatus.ConnectionAborted
+                            || status == CoreWebView2WebErrorStatus.ConnectionReset)
+                        {
+                            callback?.Invoke(arg1: false, arg2: LocalizationUtility.GetString("NoResponseError"));
+                        }
+                        else if (NetworkInterface.GetIsNetworkAvailable())
+                        {
+                            callback?.Invoke(arg1: false, arg2: LocalizationUtility.GetString("GeneralError"));
+                        }
+                        else
+                        {
+                            callback?.Invoke(arg1: false, arg2: LocalizationUtility.GetString("NoNetwork"));
+                        }
+                    }
+                    else
+                    {
+                        callback?.Invoke(arg1: true, arg2: LocalizationUtility.GetString("ContentLoadSuccess"));
+                    }
+                };
+            }
+        }
+    }
+}
