@@ -64,9 +64,9 @@ namespace WindowExtensionExtension
         private static extern IntPtr GetSystemMenu(IntPtr hWnd, bool bRevert);
 
         /// <summary>
-        /// Removes the maximise box. Unless the window is in OBS mode, it also replaces the whole
-        /// extended style with the tool-window flag, which hides the window from Alt+Tab and the
-        /// taskbar but clears any other extended style bits.
+        /// Removes the maximise box. Unless the window is in OBS mode, it also adds the tool-window
+        /// flag to the extended style, which hides the window from Alt+Tab and the taskbar; the
+        /// other extended style bits stay (a transparent window needs WS_EX_LAYERED).
         /// </summary>
         public static void setEnableFalseMax(this MainWindow window)
         {
@@ -80,18 +80,18 @@ namespace WindowExtensionExtension
                 LogUtil.i("无须设置隐藏");
                 return;
             }
-            SetWindowLong(windowHandle, GWL_EXSTYLE, WS_EX_TOOLWINDOW); //这里设置窗口不在Alt+Tab列表里出现
+            SetWindowLong(windowHandle, GWL_EXSTYLE, GetWindowLong(windowHandle, GWL_EXSTYLE) | WS_EX_TOOLWINDOW); //这里设置窗口不在Alt+Tab列表里出现
             LogUtil.i("禁止最大化");
         }
 
         public static void showDialogInTask(this Window window)
         {
-            const int GWL_EXSTYLE = -20, WS_EX_APPWINDOW = 0x40000;
+            const int GWL_EXSTYLE = -20, WS_EX_APPWINDOW = 0x40000, WS_EX_TOOLWINDOW = 0x80;
             var windowHandle = new WindowInteropHelper(window).Handle;
 
-            // Overwrites the entire extended style with only the app-window flag, which drops the
-            // tool-window flag again.
-            SetWindowLong(windowHandle, GWL_EXSTYLE, WS_EX_APPWINDOW);
+            // Adds the app-window flag and drops the tool-window flag again; the other extended
+            // style bits stay.
+            SetWindowLong(windowHandle, GWL_EXSTYLE, GetWindowLong(windowHandle, GWL_EXSTYLE) & ~WS_EX_TOOLWINDOW | WS_EX_APPWINDOW);
         }
 
         public static void RemoveSystemMenu(this Window window)

@@ -13,9 +13,9 @@ namespace YourNamespace
         /// <summary>
         /// Applies an accent effect through the undocumented SetWindowCompositionAttribute. The
         /// window needs a handle already, meaning it has been shown or had EnsureHandle called;
-        /// otherwise Handle is zero.
+        /// otherwise Handle is zero. Accent state 0 turns the effect off again.
         /// </summary>
-        public static void EnableAcrylic(Window window)
+        public static void EnableAcrylic(Window window, int accentState = 2)
         {
             if (window == null)
             {
@@ -26,7 +26,6 @@ namespace YourNamespace
             WindowInteropHelper windowInteropHelper = new WindowInteropHelper(window);
 
             // 设置CompositionAttribute
-            int accentState = 2;
             int accentFlags = 0x0003;
             AccentPolicy accentPolicy = new AccentPolicy
             {

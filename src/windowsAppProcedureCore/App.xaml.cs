@@ -116,8 +116,10 @@ namespace windowsAppProcedureCore
                     // 主实例
                     this.DispatcherUnhandledException += App_DispatcherUnhandledException;
                     AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
+                    GlobalUtil.supportRadiusAcrylic = GlobalUtil.checkSupportRadiusAcrylic();
                     mainWindow = new MainWindow(true, AutoStartHelper.isAutoStart(e), ip + loginFragment);
                     mainWindow.Show();
+                    ReceiveMessageFromNewInstance();
                     // 设置托盘
                     initTray();
                 }
@@ -338,6 +340,27 @@ namespace windowsAppProcedureCore
                 // The process exits inside the using block, so the stream is never disposed
                 // normally, and the message must be fully written before this call.
                 Environment.Exit(0);
+            }
+        }
+
+        /// <summary>
+        /// 接收重复启动的实例发来的消息，收到 "Activate" 时在界面线程显示主窗口。每条消息之后重新监听。
+        /// </summary>
+        private static async void ReceiveMessageFromNewInstance()
+        {
+            while (true)
+            {
+                using (NamedPipeServerStream server = new NamedPipeServerStream("WpfAppPipe", PipeDirection.In, NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous))
+                using (StreamReader reader = new StreamReader(server, Encoding.UTF8))
+                {
+                    await server.WaitForConnectionAsync();
+                    if (await reader.ReadToEndAsync() == "Activate")
+                    {
+                        mainWindow.Show();
+                        mainWindow.WindowState = WindowState.Normal;
+                        mainWindow.Activate();
+                    }
+                }
             }
         }
 
