@@ -304,7 +304,7 @@ namespace WebView2Extension
                 string str = "--enable-features=\"msWebView2EnableDraggableRegions\"";
                 string str2 = "--disable-web-security";
                 str = str + " " + str2;
-                CoreWebView2EnvironmentOptions options = new CoreWebView2EnvironmentOptions(null, null, null, isCustomCrashReportingEnabled: false, null)
+                CoreWebView2EnvironmentOptions options = new CoreWebView2EnvironmentOptions(null, null, null, false, null)
                 {
                     AdditionalBrowserArguments = str
                 };
