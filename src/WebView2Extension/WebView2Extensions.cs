@@ -302,8 +302,12 @@ namespace WebView2Extension
             if (webview.CoreWebView2 == null && webview.Source == null)
             {
                 string str = "--enable-features=\"msWebView2EnableDraggableRegions\"";
-                string str2 = "--disable-web-security";
-                str = str + " " + str2;
+                // Same-origin protection is switched off only while debugging.
+                if (App.isDebug)
+                {
+                    string str2 = "--disable-web-security";
+                    str = str + " " + str2;
+                }
                 CoreWebView2EnvironmentOptions options = new CoreWebView2EnvironmentOptions(null, null, null, false, null)
                 {
                     AdditionalBrowserArguments = str
