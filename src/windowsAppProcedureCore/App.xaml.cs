@@ -149,6 +149,7 @@ namespace windowsAppProcedureCore
                 {
                     //  提示安装WebView2运行时
                     InstallWebView2();
+                    Application.Current.Shutdown();
                 }
                 else
                 {
