@@ -143,10 +143,10 @@ namespace windowsAppProcedure.util
                         mainWindow.isObsModel = true;                        
                         LogUtil.i("窗口背景颜色："+item.widgetStyleConfig.bgColor);
                         mainWindow.Title = item.title;                       
-                        if (!mainWindow.IsVisible)
+                        if (new System.Windows.Interop.WindowInteropHelper(mainWindow).Handle == IntPtr.Zero)
                         {                           
-                            // AllowsTransparency can only be changed before the window is first
-                            // shown; WPF throws if it is set on a visible window.
+                            // AllowsTransparency can only be changed before the window's handle is
+                            // created by its first Show; WPF throws afterwards, even once it is hidden.
                             mainWindow.AllowsTransparency = false;                            
                         }
                         mainWindow.Background = new SolidColorBrush(RgbaToColor(item.widgetStyleConfig.bgColor));                      
@@ -355,13 +355,13 @@ namespace windowsAppProcedure.util
         public static async Task<string> getCpuUsage()
         {
             // The first NextValue of a rate counter always returns 0, so two samples one second
-            // apart are needed. This version blocks the calling thread for that second and never
-            // disposes the counter.
-            PerformanceCounter cpuCounter = new PerformanceCounter("Processor", "% Processor Time", "_Total");
-
-            cpuCounter.NextValue();
-            System.Threading.Thread.Sleep(1000);
-            return cpuCounter.NextValue() + "%";
+            // apart are needed; the second is awaited, not slept, and the counter is disposed.
+            using (PerformanceCounter cpuCounter = new PerformanceCounter("Processor", "% Processor Time", "_Total"))
+            {
+                cpuCounter.NextValue();
+                await Task.Delay(1000);
+                return cpuCounter.NextValue() + "%";
+            }
         }
 
         /// <summary>
