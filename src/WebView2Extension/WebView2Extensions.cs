@@ -61,13 +61,13 @@ namespace WebView2Extension
                     webview.Source = new Uri(url);
                     return;
                 }
-                string[] array = url.Split(new char[1] { '#' }, StringSplitOptions.None);
-                if (System.IO.File.Exists(array[0]))
+                string[] urlParts = url.Split('#');
+                if (System.IO.File.Exists(urlParts[0]))
                 {
                     webview.Source = new Uri("file:///" + url);
                     return;
                 }
-                callback(arg1: false, arg2: Error_Msg.Replace("{code}", "0x0001"));
+                callback(false, Error_Msg.Replace("{code}", "0x0001"));
             }
         }
 
@@ -78,174 +78,167 @@ namespace WebView2Extension
 
         public static void fitlerUrl(this WebView2 webview, Action<bool, string> callback)
         {
-            string[] whiteList = new string[10] { "dark.css", "light.css", "github.css", "native.css", "highlight.pack.js", "solidity.min.js", "yul.min.js", "zh_CN.js", "ant.js", "lute.min.js" };
+            string[] whiteList = new string[] { "dark.css", "light.css", "github.css", "native.css", "highlight.pack.js", "solidity.min.js", "yul.min.js", "zh_CN.js", "ant.js", "lute.min.js" };
             webview.CoreWebView2.AddWebResourceRequestedFilter("*", CoreWebView2WebResourceContext.All, CoreWebView2WebResourceRequestSourceKinds.Document);
             webview.CoreWebView2.WebResourceRequested += delegate (object sender, CoreWebView2WebResourceRequestedEventArgs e)
             {
-                string text = e.Request.Uri;
-                if (text.Contains("%"))
+                string requestUrl = e.Request.Uri;
+                if (requestUrl.Contains("%"))
                 {
-                    text = Uri.UnescapeDataString(text);
+                    requestUrl = Uri.UnescapeDataString(requestUrl);
                 }
-                LogUtil.i("请求地址" + text);
-                NetWidgetResource value;
-                if (text.StartsWith("https://virtual_service/icon/"))
+                LogUtil.i("请求地址" + requestUrl);
+                NetWidgetResource resource;
+                if (requestUrl.StartsWith("https://virtual_service/icon/"))
                 {
                     long unixTimeMilliseconds = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
                     LogUtil.i("返回本地图片");
-                    string text2 = Base64Encoding.Decode(text.Replace("https://virtual_service/icon/", ""));
-                    LogUtil.i("文件解码地址" + text2);
-                    if (System.IO.File.Exists(text2))
+                    string filePath = Base64Encoding.Decode(requestUrl.Replace("https://virtual_service/icon/", ""));
+                    LogUtil.i("文件解码地址" + filePath);
+                    if (System.IO.File.Exists(filePath))
                     {
-                        if (text2.EndsWith(".png") || text2.EndsWith(".jpeg") || text2.EndsWith(".jpg") || text2.EndsWith(".gif"))
+                        if (filePath.EndsWith(".png") || filePath.EndsWith(".jpeg") || filePath.EndsWith(".jpg") || filePath.EndsWith(".gif"))
                         {
-                            MemoryStream content = new MemoryStream(System.IO.File.ReadAllBytes(text2));
-                            e.Response = webview.CoreWebView2.Environment.CreateWebResourceResponse(content, 200, "OK", "Content-Type: image/*");
+                            MemoryStream imageStream = new MemoryStream(System.IO.File.ReadAllBytes(filePath));
+                            e.Response = webview.CoreWebView2.Environment.CreateWebResourceResponse(imageStream, 200, "OK", "Content-Type: image/*");
                             LogUtil.i("图片耗时：" + (DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() - unixTimeMilliseconds));
                             return;
                         }
                         else
                         {
-                            ImageSource fileIcon = FileUtil.GetFileIcon(text2);
+                            ImageSource fileIcon = FileUtil.GetFileIcon(filePath);
                             if (fileIcon == null)
                             {
-                                LogUtil.i("文件图片获取失败" + text2);
+                                LogUtil.i("文件图片获取失败" + filePath);
                                 e.Response = webview.CoreWebView2.Environment.CreateWebResourceResponse(null, 403, "Forbidden", "Content-Type:image/png");
                                 return;
                             }
                             byte[] buffer = FileUtil.ConvertImageToBytes(fileIcon);
-                            MemoryStream content2 = new MemoryStream(buffer);
-                            CoreWebView2WebResourceResponse coreWebView2WebResourceResponse = webview.CoreWebView2.Environment.CreateWebResourceResponse(content2, 200, "OK", "Content-Type:image/png");
-                            e.Response = coreWebView2WebResourceResponse;
+                            MemoryStream iconStream = new MemoryStream(buffer);
+                            e.Response = webview.CoreWebView2.Environment.CreateWebResourceResponse(iconStream, 200, "OK", "Content-Type:image/png");
                             LogUtil.i("耗时：" + (DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() - unixTimeMilliseconds));
                             return;
                         }
                     }
                     else
                     {
-                        LogUtil.i("文件不存在" + text2);
+                        LogUtil.i("文件不存在" + filePath);
                         e.Response = webview.CoreWebView2.Environment.CreateWebResourceResponse(null, 403, "Forbidden", "Content-Type:image/png");
                     }
                 }
-                App.netWidgetResourcesMap.TryGetValue(text, out value);
-                if (value != null)
+                App.netWidgetResourcesMap.TryGetValue(requestUrl, out resource);
+                if (resource != null)
                 {
-                    LogUtil.i("命中资源" + text + ",注册类型是" + value.analysisType);
-                    if (value.analysisType == 0)
+                    LogUtil.i("命中资源" + requestUrl + ",注册类型是" + resource.analysisType);
+                    if (resource.analysisType == 0)
                     {
-                        string s = value.content;
-                        MemoryStream content3 = new MemoryStream(Encoding.UTF8.GetBytes(s));
-                        e.Response = webview.CoreWebView2.Environment.CreateWebResourceResponse(content3, 200, "OK", "Content-Type: " + value.contentType);
-                        LogUtil.i("网络组件本地资源映射成功" + text);
+                        MemoryStream contentStream = new MemoryStream(Encoding.UTF8.GetBytes(resource.content));
+                        e.Response = webview.CoreWebView2.Environment.CreateWebResourceResponse(contentStream, 200, "OK", "Content-Type: " + resource.contentType);
+                        LogUtil.i("网络组件本地资源映射成功" + requestUrl);
                     }
                     else
                     {
-                        if (value.analysisType != 1)
+                        if (resource.analysisType != 1)
                         {
                             return;
                         }
-                        string text3 = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "draravio_win_app_cache");
-                        string path = value.tag + "." + value.type;
-                        string text4 = Path.Combine(text3, "virtualDir", "net_widget", "resource", path);
-                        if (System.IO.File.Exists(text4))
+                        string cacheDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "draravio_win_app_cache");
+                        string fileName = resource.tag + "." + resource.type;
+                        string resourcePath = Path.Combine(cacheDir, "virtualDir", "net_widget", "resource", fileName);
+                        if (System.IO.File.Exists(resourcePath))
                         {
-                            if (FileIntegrityChecker.CalculateMD5(text4) == value.md5)
+                            if (FileIntegrityChecker.CalculateMD5(resourcePath) == resource.md5)
                             {
-                                if (value.type == "js" || value.type == "css")
+                                if (resource.type == "js" || resource.type == "css")
                                 {
-                                    string s2 = System.IO.File.ReadAllText(text4);
-                                    MemoryStream content4 = new MemoryStream(Encoding.UTF8.GetBytes(s2));
-                                    CoreWebView2WebResourceResponse coreWebView2WebResourceResponse2 = webview.CoreWebView2.Environment.CreateWebResourceResponse(content4, 200, "OK", "Content-Type: " + value.contentType);
-                                    e.Response = coreWebView2WebResourceResponse2;
-                                    LogUtil.i(text + "网络组件本地资源映射成功" + text4);
+                                    MemoryStream resourceStream = new MemoryStream(Encoding.UTF8.GetBytes(System.IO.File.ReadAllText(resourcePath)));
+                                    e.Response = webview.CoreWebView2.Environment.CreateWebResourceResponse(resourceStream, 200, "OK", "Content-Type: " + resource.contentType);
+                                    LogUtil.i(requestUrl + "网络组件本地资源映射成功" + resourcePath);
                                 }
                                 else
                                 {
-                                    MemoryStream content5 = new MemoryStream(System.IO.File.ReadAllBytes(text4));
-                                    CoreWebView2WebResourceResponse coreWebView2WebResourceResponse3 = webview.CoreWebView2.Environment.CreateWebResourceResponse(content5, 200, "OK", "Content-Type: " + value.contentType);
-                                    e.Response = coreWebView2WebResourceResponse3;
-                                    LogUtil.i(text + "网络组件本地资源映射成功,文件流形式" + text4);
+                                    MemoryStream resourceStream = new MemoryStream(System.IO.File.ReadAllBytes(resourcePath));
+                                    e.Response = webview.CoreWebView2.Environment.CreateWebResourceResponse(resourceStream, 200, "OK", "Content-Type: " + resource.contentType);
+                                    LogUtil.i(requestUrl + "网络组件本地资源映射成功,文件流形式" + resourcePath);
                                 }
                             }
                             else
                             {
-                                string arg = value.md5.Substring(0, 8);
                                 App.SendMessageToJavaScript("notice", MainWindow.generalNotice("notice_net_widget_attach_error", new
                                 {
-                                    tag = value.tag,
-                                    md5 = arg,
+                                    tag = resource.tag,
+                                    md5 = resource.md5.Substring(0, 8),
                                     code = "0x001"
                                 }));
-                                LogUtil.i("网络组件本地资源映射失败" + text4);
+                                LogUtil.i("网络组件本地资源映射失败" + resourcePath);
                             }
                         }
                         else
                         {
-                            string arg2 = value.md5.Substring(0, 8);
                             App.SendMessageToJavaScript("notice", MainWindow.generalNotice("notice_net_widget_attach_error", new
                             {
-                                tag = value.tag,
-                                md5 = arg2,
+                                tag = resource.tag,
+                                md5 = resource.md5.Substring(0, 8),
                                 code = "0x002"
                             }));
-                            LogUtil.i("网络组件本地资源映射失败，文件不存在" + text4);
+                            LogUtil.i("网络组件本地资源映射失败，文件不存在" + resourcePath);
                         }
                     }
                 }
                 else
                 {
-                    if (text.StartsWith("file://"))
+                    if (requestUrl.StartsWith("file://"))
                     {
-                        string text5 = "file:///" + App.ASSETS_PATH.Replace("\\", "/");
-                        LogUtil.i("基础地址" + text5);
-                        if (!text.StartsWith(text5))
+                        string assetsUrl = "file:///" + App.ASSETS_PATH.Replace("\\", "/");
+                        LogUtil.i("基础地址" + assetsUrl);
+                        if (!requestUrl.StartsWith(assetsUrl))
                         {
                             e.Response = webview.CoreWebView2.Environment.CreateWebResourceResponse(null, 403, "Forbidden", "Content-Type: text/plain");
                             if (App.isDebug)
                             {
-                                LogUtil.i(text);
+                                LogUtil.i(requestUrl);
                                 System.Windows.MessageBox.Show("请求出错！！");
                             }
                         }
                         else
                         {
-                            string text6 = text.Replace("file:///", "");
-                            if (System.IO.File.Exists(text6))
+                            string assetsFilePath = requestUrl.Replace("file:///", "");
+                            if (System.IO.File.Exists(assetsFilePath))
                             {
-                                string text7 = FileIntegrityChecker.CalculateMD5(text6);
-                                if (!fileHashes.ContainsValue(text7))
+                                string md5 = FileIntegrityChecker.CalculateMD5(assetsFilePath);
+                                if (!fileHashes.ContainsValue(md5))
                                 {
                                     e.Response = webview.CoreWebView2.Environment.CreateWebResourceResponse(null, 403, "Forbidden", "Content-Type: text/plain");
                                     if (App.isDebug)
                                     {
                                         System.Windows.MessageBox.Show("文件异常");
                                     }
-                                    if (text6.EndsWith("assets/index.html"))
+                                    if (assetsFilePath.EndsWith("assets/index.html"))
                                     {
-                                        callback(arg1: false, arg2: Error_Msg.Replace("{code}", "0x0006"));
+                                        callback(false, Error_Msg.Replace("{code}", "0x0006"));
                                     }
-                                    LogUtil.i(text6 + "的md5不符合要求" + text7);
+                                    LogUtil.i(assetsFilePath + "的md5不符合要求" + md5);
                                 }
                             }
                             else
                             {
-                                LogUtil.i("文件不存在" + text6);
+                                LogUtil.i("文件不存在" + assetsFilePath);
                             }
                         }
                     }
-                    if (text.Contains("/static/md_res/"))
+                    if (requestUrl.Contains("/static/md_res/"))
                     {
-                        bool flag = false;
-                        foreach (string text8 in whiteList)
+                        bool isAllowed = false;
+                        foreach (string allowedName in whiteList)
                         {
-                            if (e.Request.Uri.EndsWith(text8))
+                            if (e.Request.Uri.EndsWith(allowedName))
                             {
-                                flag = true;
+                                isAllowed = true;
                             }
                         }
-                        if (!flag)
+                        if (!isAllowed)
                         {
-                            LogUtil.i("禁止的" + text);
+                            LogUtil.i("禁止的" + requestUrl);
                             e.Response = webview.CoreWebView2.Environment.CreateWebResourceResponse(null, 403, "Forbidden", "Content-Type: text/plain");
                         }
                     }
@@ -274,20 +267,20 @@ namespace WebView2Extension
                     using (deferral)
                     {
                         Trace.WriteLine("download starting");
-                        SaveFileDialog obj = new SaveFileDialog
+                        SaveFileDialog saveFileDialog = new SaveFileDialog
                         {
                             Filter = "*.*|*.*",
                             FileName = e.ResultFilePath
                         };
                         LogUtil.i("保存路径" + e.ResultFilePath);
-                        if (obj.ShowDialog() != DialogResult.OK)
+                        if (saveFileDialog.ShowDialog() != DialogResult.OK)
                         {
                             LogUtil.i("下载进度" + e.DownloadOperation?.ToString());
                             e.Cancel = true;
                         }
                         else
                         {
-                            e.ResultFilePath = obj.FileName;
+                            e.ResultFilePath = saveFileDialog.FileName;
                             LogUtil.i("文件下载完成：" + e.ResultFilePath);
                             Process.Start("explorer.exe", "/select,\"" + e.ResultFilePath + "\"");
                         }
@@ -301,16 +294,15 @@ namespace WebView2Extension
             LogUtil.i("加载地址" + url);
             if (webview.CoreWebView2 == null && webview.Source == null)
             {
-                string str = "--enable-features=\"msWebView2EnableDraggableRegions\"";
+                string browserArguments = "--enable-features=\"msWebView2EnableDraggableRegions\"";
                 // Same-origin protection is switched off only while debugging.
                 if (App.isDebug)
                 {
-                    string str2 = "--disable-web-security";
-                    str = str + " " + str2;
+                    browserArguments += " --disable-web-security";
                 }
                 CoreWebView2EnvironmentOptions options = new CoreWebView2EnvironmentOptions(null, null, null, false, null)
                 {
-                    AdditionalBrowserArguments = str
+                    AdditionalBrowserArguments = browserArguments
                 };
                 string appDataDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "draravio_win_app_cache");
                 CoreWebView2Environment environment = await CoreWebView2Environment.CreateAsync(null, appDataDir, options);
@@ -318,11 +310,10 @@ namespace WebView2Extension
                 if (webview.CoreWebView2 == null && webview.Source == null)
                 {
                     await webview.EnsureCoreWebView2Async(environment);
-                    string text = Path.Combine(appDataDir, "virtualDir");
-                    string text2 = Path.Combine(appDataDir, "virtualDir");
-                    if (!Directory.Exists(text2))
+                    string virtualDir = Path.Combine(appDataDir, "virtualDir");
+                    if (!Directory.Exists(virtualDir))
                     {
-                        Directory.CreateDirectory(text2);
+                        Directory.CreateDirectory(virtualDir);
                     }
                     hideDefaultDownload(webview);
                     addCustomDownloadFunction(webview);
@@ -330,13 +321,13 @@ namespace WebView2Extension
                     {
                         callback?.Invoke(success, msg);
                     });
-                    webview.CoreWebView2.SetVirtualHostNameToFolderMapping("virtual", text ?? "", CoreWebView2HostResourceAccessKind.Allow);
+                    webview.CoreWebView2.SetVirtualHostNameToFolderMapping("virtual", virtualDir, CoreWebView2HostResourceAccessKind.Allow);
                     if (App.is_127_0_0_1)
                     {
-                        string text3 = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "assets");
-                        webview.CoreWebView2.SetVirtualHostNameToFolderMapping("127.0.0.1", text3 ?? "", CoreWebView2HostResourceAccessKind.Allow);
+                        string assetsDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "assets");
+                        webview.CoreWebView2.SetVirtualHostNameToFolderMapping("127.0.0.1", assetsDir, CoreWebView2HostResourceAccessKind.Allow);
                     }
-                    callback?.Invoke(arg1: true, arg2: "");
+                    callback?.Invoke(true, "");
                     while (webview.CoreWebView2 == null)
                     {
                         LogUtil.i("开始等待");
@@ -352,8 +343,8 @@ namespace WebView2Extension
                         {
                             string src = e.Uri;
                             LogUtil.i("当前iframe加载的地址" + src);
-                            App.iframeIpWidgetEntityMap.TryGetValue(src, out var value);
-                            if (!src.Equals("about:srcdoc") && !src.Equals("about:blank") && value == null)
+                            App.iframeIpWidgetEntityMap.TryGetValue(src, out var widgetEntity);
+                            if (!src.Equals("about:srcdoc") && !src.Equals("about:blank") && widgetEntity == null)
                             {
                                 e.Cancel = true;
                                 new ToastContentBuilder().AddText(LocalizationUtility.GetString("Prompt")).AddText(LocalizationUtility.GetString("ContentLoadFailed")).Show();
@@ -362,8 +353,8 @@ namespace WebView2Extension
                         LogUtil.i("创建iframe-->" + name);
                         if (name != null && name.Length > 2)
                         {
-                            App.netWidgetEntityMap.TryGetValue(name, out var value2);
-                            if (value2 != null)
+                            App.netWidgetEntityMap.TryGetValue(name, out var netWidget);
+                            if (netWidget != null)
                             {
                                 LogUtil.i(name + "注册接口");
                                 string[] allowedOrigins = new string[1] { "*" };
@@ -406,13 +397,13 @@ namespace WebView2Extension
                     }
                     else
                     {
-                        string[] array = url.Split(new char[1] { '#' }, StringSplitOptions.None);
-                        if (System.IO.File.Exists(array[0]))
+                        string[] urlParts = url.Split('#');
+                        if (System.IO.File.Exists(urlParts[0]))
                         {
                             webview.Source = new Uri("file:///" + url);
                         }
                         else
-                            callback?.Invoke(arg1: false, arg2: Error_Msg.Replace("{code}", "0x0002"));
+                            callback?.Invoke(false, Error_Msg.Replace("{code}", "0x0002"));
                     }
                     webview.NavigationStarting += delegate (object sender, CoreWebView2NavigationStartingEventArgs e)
                     {
@@ -432,23 +423,23 @@ namespace WebView2Extension
             {
                 if (isCheckJsFile && !App.isLocalHostWeb && !App.isLocalHostWebDebug)
                 {
-                    long num = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
-                    if (num - lastResourceCheckTime > 100)
+                    long now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+                    if (now - lastResourceCheckTime > 100)
                     {
-                        lastResourceCheckTime = num;
-                        string text = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "assets");
-                        LogUtil.i("大于100毫秒不检查 检查目录" + text);
-                        if (FileDuplicateChecker.FindDuplicateFile(text) != null && isCheckRepetitionFile)
+                        lastResourceCheckTime = now;
+                        string assetsDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "assets");
+                        LogUtil.i("大于100毫秒不检查 检查目录" + assetsDir);
+                        if (FileDuplicateChecker.FindDuplicateFile(assetsDir) != null && isCheckRepetitionFile)
                         {
-                            callback?.Invoke(arg1: false, arg2: Error_Msg.Replace("{code}", "0x0003"));
+                            callback?.Invoke(false, Error_Msg.Replace("{code}", "0x0003"));
                             return;
                         }
-                        bool num2 = FileIntegrityChecker.VerifyFileIntegrity(text, fileHashes);
-                        LogUtil.i("检查目录 耗时" + (DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() - num));
-                        if (!num2)
+                        bool isIntact = FileIntegrityChecker.VerifyFileIntegrity(assetsDir, fileHashes);
+                        LogUtil.i("检查目录 耗时" + (DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() - now));
+                        if (!isIntact)
                         {
                             LogUtil.i("有资源文件 md5 校验失败");
-                            callback?.Invoke(arg1: false, arg2: Error_Resource_Msg.Replace("{code}", "0x0004"));
+                            callback?.Invoke(false, Error_Resource_Msg.Replace("{code}", "0x0004"));
                             return;
                         }
                     }
@@ -472,7 +463,7 @@ namespace WebView2Extension
                         }
                         else
                         {
-                            callback?.Invoke(arg1: false, arg2: Error_Msg.Replace("{code}", "0x0005"));
+                            callback?.Invoke(false, Error_Msg.Replace("{code}", "0x0005"));
                         }
                     }
                     else
@@ -494,32 +485,32 @@ namespace WebView2Extension
                         CoreWebView2WebErrorStatus status = e.WebErrorStatus;
                         if (status == CoreWebView2WebErrorStatus.Timeout)
                         {
-                            callback?.Invoke(arg1: false, arg2: LocalizationUtility.GetString("ConnectionTimeout"));
+                            callback?.Invoke(false, LocalizationUtility.GetString("ConnectionTimeout"));
                         }
                         else if (status == CoreWebView2WebErrorStatus.CertificateCommonNameIsIncorrect
                             || status == CoreWebView2WebErrorStatus.CertificateExpired
                             || status == CoreWebView2WebErrorStatus.CertificateRevoked
                             || status == CoreWebView2WebErrorStatus.CertificateIsInvalid)
                         {
-                            callback?.Invoke(arg1: false, arg2: LocalizationUtility.GetString("CertificateError"));
+                            callback?.Invoke(false, LocalizationUtility.GetString("CertificateError"));
                         }
                         else if (status == CoreWebView2WebErrorStatus.ConnectionAborted
                             || status == CoreWebView2WebErrorStatus.ConnectionReset)
                         {
-                            callback?.Invoke(arg1: false, arg2: LocalizationUtility.GetString("NoResponseError"));
+                            callback?.Invoke(false, LocalizationUtility.GetString("NoResponseError"));
                         }
                         else if (NetworkInterface.GetIsNetworkAvailable())
                         {
-                            callback?.Invoke(arg1: false, arg2: LocalizationUtility.GetString("GeneralError"));
+                            callback?.Invoke(false, LocalizationUtility.GetString("GeneralError"));
                         }
                         else
                         {
-                            callback?.Invoke(arg1: false, arg2: LocalizationUtility.GetString("NoNetwork"));
+                            callback?.Invoke(false, LocalizationUtility.GetString("NoNetwork"));
                         }
                     }
                     else
                     {
-                        callback?.Invoke(arg1: true, arg2: LocalizationUtility.GetString("ContentLoadSuccess"));
+                        callback?.Invoke(true, LocalizationUtility.GetString("ContentLoadSuccess"));
                     }
                 };
             }
