@@ -155,10 +155,10 @@ namespace windowsAppProcedure.util
                         //设置初始位置
                         if (setLocation)
                         {
-                            mainWindow.Left = (double)item.content_bounds.x;
-                            mainWindow.Top = (double)item.content_bounds.y;
-                            mainWindow.Width = (double)item.content_bounds.width;
-                            mainWindow.Height = (double)item.content_bounds.height;
+                            mainWindow.Left = item.content_bounds.x;
+                            mainWindow.Top = item.content_bounds.y;
+                            mainWindow.Width = item.content_bounds.width;
+                            mainWindow.Height = item.content_bounds.height;
                         }
                         mainWindow.Show();
                         return;
@@ -175,10 +175,10 @@ namespace windowsAppProcedure.util
             //设置初始位置
             if (setLocation)
             {               
-                mainWindow.Left = (double)item.content_bounds.x;                
-                mainWindow.Top = (double)item.content_bounds.y;               
-                mainWindow.Width = (double)item.content_bounds.width;               
-                mainWindow.Height = (double)item.content_bounds.height;
+                mainWindow.Left = item.content_bounds.x;                
+                mainWindow.Top = item.content_bounds.y;               
+                mainWindow.Width = item.content_bounds.width;               
+                mainWindow.Height = item.content_bounds.height;
             }
          
             // When the scale changes, the window is resized about its centre. Example: 300 wide,
@@ -186,11 +186,11 @@ namespace windowsAppProcedure.util
             // the old entity would divide by zero.
             if(mainWindow.dialogEntity !=null && item.widgetStyleConfig.widgetScale != mainWindow.dialogEntity.widgetStyleConfig.widgetScale)
             {
-                float changeSclae = item.widgetStyleConfig.widgetScale / mainWindow.dialogEntity.widgetStyleConfig.widgetScale;
-                double computeAddWidth = (mainWindow.Width * changeSclae - mainWindow.Width) / 2;
-                double computeAddHeight = (mainWindow.Height * changeSclae - mainWindow.Height) / 2;
-                mainWindow.Width = mainWindow.Width * changeSclae;
-                mainWindow.Height = mainWindow.Height * changeSclae;
+                float changeScale = item.widgetStyleConfig.widgetScale / mainWindow.dialogEntity.widgetStyleConfig.widgetScale;
+                double computeAddWidth = (mainWindow.Width * changeScale - mainWindow.Width) / 2;
+                double computeAddHeight = (mainWindow.Height * changeScale - mainWindow.Height) / 2;
+                mainWindow.Width = mainWindow.Width * changeScale;
+                mainWindow.Height = mainWindow.Height * changeScale;
                 mainWindow.Left = mainWindow.Left - computeAddWidth;
                 mainWindow.Top = mainWindow.Top - computeAddHeight;
                 // The minimum width scales with the widget: 255 at scale 1.
@@ -290,19 +290,19 @@ namespace windowsAppProcedure.util
         {
             double screenHeight = SystemParameters.PrimaryScreenHeight;
             double screenWidth = SystemParameters.PrimaryScreenWidth;
-            var snakeLocation = new windowsAppProcedureCore.entity.Content_Bounds();
-            snakeLocation.width = 280;
+            var location = new windowsAppProcedureCore.entity.Content_Bounds();
+            location.width = 280;
             if (dialogId.Equals(windowsAppProcedureCore.App.default_widget_key))
             {
-                snakeLocation.height = screenHeight * 0.8;
+                location.height = screenHeight * 0.8;
             }
             else
             {
-                snakeLocation.height = screenHeight * 0.4;
+                location.height = screenHeight * 0.4;
             }
-            snakeLocation.x = screenWidth - (snakeLocation.width + 100);
-            snakeLocation.y = 100;
-            return snakeLocation;
+            location.x = screenWidth - (location.width + 100);
+            location.y = 100;
+            return location;
         }
 
 
@@ -408,15 +408,11 @@ namespace windowsAppProcedure.util
         public static bool checkSupportRadiusAcrylic()
         {
             Version osVersion = Environment.OSVersion.Version;
-            // 获取主版本号、次要版本号和构建版本号
-            int majorVersion = osVersion.Major;
-            int minorVersion = osVersion.Minor;
-            int buildVersion = osVersion.Build; // 构建版本号
 
             // 构建版本字符串
-            Version verson = new Version(10, 0, 22000);
+            Version version = new Version(10, 0, 22000);
 
-            if (osVersion >= verson )
+            if (osVersion >= version )
             {
                 return true;
             }
