@@ -424,7 +424,6 @@ namespace windowsAppProcedureCore
         private void initTray()
         {
             NotifyIcon notifyIcon = new NotifyIcon();
-            var path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "img/logo.ico");
             Stream resourceStream = GetResourceStream(new Uri("pack://application:,,,/img/logo.ico")).Stream;
             notifyIcon.Icon = new System.Drawing.Icon(resourceStream);
 
